@@ -1,0 +1,22 @@
+namespace DNP3ConfigLoader;
+
+/// <summary>
+/// Represents an index-to-tag mapping row in the <c>IndexMapping.csv</c> file.
+/// </summary>
+public class IndexMapping
+{
+    /// <summary>
+    /// Gets or sets the DNP3 protocol <c>ID</c>.
+    /// </summary>
+    public int ID { get; set; }
+
+    /// <summary>
+    /// Gets or sets the source type name (e.g., <c>"BinaryInput"</c>, <c>"AnalogInput"</c>).
+    /// </summary>
+    public string Source { get; set; } = string.Empty;
+
+    /// <summary>
+    /// Gets or sets the data index within the measurement type group.
+    /// </summary>
+    public int Index { get; set; }
+}
