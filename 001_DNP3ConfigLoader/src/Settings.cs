@@ -2,6 +2,7 @@ using Gemstone.Configuration;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 
 namespace DNP3ConfigLoader;
 
@@ -21,6 +22,27 @@ public class Settings : IDefineSettings
     /// instances, and it is replaced as a whole each time DefineSettings parses a non-blank value.
     /// </summary>
     private static Dictionary<PointClass, double> s_pollingIntervals = [];
+
+    // Constructors
+
+    /// <summary>
+    /// Creates a new <see cref="Settings"/> carrying the values bound to the section that
+    /// <see cref="DefineSettings"/> defined; before it runs, every property keeps its initial value.
+    /// </summary>
+    public Settings()
+    {
+        if (s_section is null)
+            return;
+
+        // Each settable property takes the bound value of the setting with the same name
+        foreach (PropertyInfo property in typeof(Settings).GetProperties().Where(property => property.CanWrite))
+        {
+            object? value = s_section[property.Name];
+
+            if (value is not null)
+                property.SetValue(this, value);
+        }
+    }
 
     // Properties
 
