@@ -34,7 +34,7 @@ public class ProcessParameters
         SignalTypeIDs = signalTypeIDs;
         // Cleaned to ASCII letters, digits and whitespace; for example "AB-C" becomes "ABC", which
         // DeviceAcronymTemplate would format as "ABC-DNP3".
-        CompanyAcronym = Common.GetCleanIdentifier(settings.CompanyAcronym);
+        CompanyAcronym = Common.GetCleanAlphanumeric(settings.CompanyAcronym);
 
         // Create TableOperations instances for each model
         MeasurementTable = new TableOperations<Measurement>(connection);
