@@ -51,8 +51,7 @@ public class TableOperations<T>(AdoDataConnection connection) where T : class, n
         T record = new();
 
         IEnumerable<(PropertyInfo property, DefaultValueExpressionAttribute attribute)> defaults = s_columns
-            .Select(property => (property, attribute: property.GetCustomAttribute<DefaultValueExpressionAttribute>()!))
-            .Where(item => item.attribute is not null)
+            .SelectMany(property => property.GetCustomAttributes<DefaultValueExpressionAttribute>().Select(attribute => (property, attribute)))
             .OrderBy(item => item.attribute.EvaluationOrder);
 
         foreach ((PropertyInfo property, DefaultValueExpressionAttribute attribute) in defaults)
