@@ -2,23 +2,6 @@ using Gemstone.Timeseries;
 
 namespace SeldeRex;
 
-/// <summary>
-/// Marks whether a layout slot is read by the calc or written by it; the unit online status slot is
-/// the only Output in that calc's layout.
-/// </summary>
-public enum SlotDirection { Input, Output }
-
-/// <summary>Governs how multiple populated arguments of the same role relate.</summary>
-public enum SlotArityRole
-{
-    /// <summary>Exactly one argument of this role; its position is fixed in the name.</summary>
-    Fixed,
-    /// <summary>Each argument of this role is canonical and distinguished by a synthesized name suffix.</summary>
-    Distinguished,
-    /// <summary>Multiple interchangeable arguments of this role; never moved by re-ordering.</summary>
-    Repeatable
-}
-
 /// <summary>Adapter-level extension point for the SeldeRex framework.</summary>
 public interface ISCADACalc : IDisposable
 {

@@ -40,18 +40,18 @@ public class StatusAnd : SCADACalcBase
                 CIMSlot: 1,
                 Direction: SlotDirection.Input,
                 SignalType: SignalType.DIGI,
-                ArityRole: SlotArityRole.Repeatable,
+                Arity: SlotArityRole.Repeatable,
                 RoleName: "operand",
-                EMSArgumentDescription: "AND");
+                ShortToken: "AND");
         }
 
         layout[populatedSlotCount - 1] = new ArgumentSlot(
             CIMSlot: 2,
             Direction: SlotDirection.Output,
             SignalType: SignalType.DIGI,
-            ArityRole: SlotArityRole.Fixed,
+            Arity: SlotArityRole.Fixed,
             RoleName: "result",
-            EMSArgumentDescription: "OUT");
+            ShortToken: "OUT");
 
         return layout;
     }
