@@ -127,9 +127,10 @@ public class ConstantPublisher : SCADACalcBase
     /// <inheritdoc />
     public override void Initialize()
     {
-        // Force the eval-mode shape even if user supplied another value.
-        EvaluationMode = EvaluationMode.Scheduled;
-        ScheduleInterval = DefaultScheduleInterval;
+        // Force the eval-mode shape even if user supplied another value: the settings are
+        // replaced, because base.Initialize reads both from them.
+        Settings["EvaluationMode"] = "Scheduled";
+        Settings["ScheduleInterval"] = $"{DefaultScheduleInterval}";
 
         base.Initialize();
 
@@ -549,10 +550,11 @@ public class CustomDeadmanMonitor : SCADACalcBase
     /// <inheritdoc />
     public override void Initialize()
     {
-        // Scheduled evaluation and the 60 s interval are forced before base initialization, so
-        // every pass covers one minute whatever the connection string says.
-        EvaluationMode = EvaluationMode.Scheduled;
-        ScheduleInterval = 60000;
+        // Scheduled evaluation and the 60 s interval are forced into the settings before base
+        // initialization reads them, so every pass covers one minute whatever the connection
+        // string says.
+        Settings["EvaluationMode"] = "Scheduled";
+        Settings["ScheduleInterval"] = "60000";
         base.Initialize();
 
         // Both values are restored only when the previous deadman value exists. The -1e34 default

@@ -38,13 +38,15 @@ internal static class SCADAHelpers
         {
             // The directory is computed and created on first access. Concurrent first calls may
             // both run this, which is harmless because creating a directory that already exists is
-            // a no-op.
+            // a no-op; the path is kept only once its directory exists, so no caller gets it early.
             if (string.IsNullOrEmpty(s_configurationCachePath))
             {
-                s_configurationCachePath = $"{FilePath.GetAbsolutePath("")}{Path.DirectorySeparatorChar}ConfigurationCache{Path.DirectorySeparatorChar}";
+                string configurationCachePath = $"{FilePath.GetAbsolutePath("")}{Path.DirectorySeparatorChar}ConfigurationCache{Path.DirectorySeparatorChar}";
 
-                if (!Directory.Exists(s_configurationCachePath))
-                    Directory.CreateDirectory(s_configurationCachePath);
+                if (!Directory.Exists(configurationCachePath))
+                    Directory.CreateDirectory(configurationCachePath);
+
+                s_configurationCachePath = configurationCachePath;
             }
 
             return s_configurationCachePath;

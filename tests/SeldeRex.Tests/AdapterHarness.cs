@@ -51,10 +51,7 @@ internal sealed class AdapterHarness<TAdapter> : IDisposable where TAdapter : Ad
         DataSource = new DataSet();
         DataSource.Tables.Add(table);
 
-        // ConfigurationCachePath can be handed to a parallel test before its first caller has
-        // created the folder, so the folder is made sure of here
         string cachePath = SCADAHelpers.ConfigurationCachePath;
-        Directory.CreateDirectory(cachePath);
 
         if (!keepPersisted)
             File.Delete(Path.Combine(cachePath, name + "-PersistedStorage.bin"));
@@ -140,6 +137,12 @@ internal sealed class AdapterHarness<TAdapter> : IDisposable where TAdapter : Ad
     /// <param name="count">Number of published measurements to wait for.</param>
     /// <returns><c>true</c> when they were published in time.</returns>
     public bool WaitForPublished(int count) => SpinWait.SpinUntil(() => Published.Length >= count, TimeSpan.FromSeconds(5));
+
+    /// <summary>
+    /// Runs one scheduled evaluation now, as the adapter's schedule timer does when it elapses.
+    /// </summary>
+    public void RunScheduled() =>
+        typeof(TAdapter).GetMethod("OnProcessScheduledEvent", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.Invoke(Adapter, null);
 
     /// <summary>
     /// Stops and releases the adapter.
