@@ -242,8 +242,9 @@ public static class DeviceCSVProcessor
         string tagMapFile = deviceInfo.TagMapFileName;
 
         // One section is created per map type up front, so ProcessTagMapCSVRow can add to
-        // mapSections[mapTypeKey] without creating sections itself.
-        Dictionary<string, List<IndexMapping>> mapSections = new();
+        // mapSections[mapTypeKey] without creating sections itself. Keys match ignoring case, as in
+        // s_mapTypes, so a MapType of "Binary" adds to the "binary" section.
+        Dictionary<string, List<IndexMapping>> mapSections = new(StringComparer.OrdinalIgnoreCase);
 
         foreach (string mapSectionName in s_mapTypes.Keys)
         {
@@ -328,7 +329,7 @@ public static class DeviceCSVProcessor
             foreach (IndexMapping indexMapping in indexMappings)
             {
                 string mappingRow = processParams.IndexMapTemplate
-                    .Replace("{ID}", indexMapping.ID.ToString())
+                    .Replace("{ID}", indexMapping.Measurement.PointID.ToString())
                     .Replace("{Source}", indexMapping.Source)
                     .Replace("{Index}", indexMapping.Index.ToString());
 
@@ -719,8 +720,8 @@ public static class DeviceCSVProcessor
             processedAdapterIDs.Add("DNP3!STATE-FLAGS-TRANSFERER");
 
             // Create mapping entries for intermediate measurements (no change required for the primary measurement record which IED expects)
-            mapSections[mapTypeKey].Add(new IndexMapping { ID = firstIntermediateRecord.PointID, Source = processParams.Settings.TargetSource, Index = dnpIndex });
-            mapSections[mapTypeKey].Add(new IndexMapping { ID = secondIntermediateRecord.PointID, Source = processParams.Settings.TargetSource, Index = dnpIndex + 1 });
+            mapSections[mapTypeKey].Add(new IndexMapping { Measurement = firstIntermediateRecord, Source = processParams.Settings.TargetSource, Index = dnpIndex });
+            mapSections[mapTypeKey].Add(new IndexMapping { Measurement = secondIntermediateRecord, Source = processParams.Settings.TargetSource, Index = dnpIndex + 1 });
 
             string variableList = $"first={firstIntermediateRecord.SignalID}; " +
                                   $"second={secondIntermediateRecord.SignalID}";
@@ -759,7 +760,7 @@ public static class DeviceCSVProcessor
         else
         {
             // Create normal index mapping
-            mapSections[mapTypeKey].Add(new IndexMapping { ID = measurementRecord.PointID, Source = processParams.Settings.TargetSource, Index = dnpIndex });
+            mapSections[mapTypeKey].Add(new IndexMapping { Measurement = measurementRecord, Source = processParams.Settings.TargetSource, Index = dnpIndex });
         }
 
         // Check to see if IEEE C37.118 flag publishing is enabled

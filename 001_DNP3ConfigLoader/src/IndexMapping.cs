@@ -6,9 +6,10 @@ namespace DNP3ConfigLoader;
 public class IndexMapping
 {
     /// <summary>
-    /// Gets or sets the DNP3 protocol <c>ID</c>.
+    /// Gets or sets the measurement whose <c>PointID</c> is the mapping's <c>ID</c>. The PointID is read
+    /// when the mapping file is written, after pending measurement inserts have been given theirs.
     /// </summary>
-    public int ID { get; set; }
+    public required Measurement Measurement { get; set; }
 
     /// <summary>
     /// Gets or sets the source type name (e.g., <c>"BinaryInput"</c>, <c>"AnalogInput"</c>).

@@ -33,13 +33,13 @@ internal class Program
    
     private static string GetConfigFilePath(Settings settings)
     {
-        using RegistryKey? hostServiceKey = Registry.LocalMachine.OpenSubKey(@$"SOFTWARE\Grid Protection Alliance\{settings.HostService}");
+        using RegistryKey? hostServiceKey = Registry.LocalMachine?.OpenSubKey(@$"SOFTWARE\Grid Protection Alliance\{settings.HostService}");
         string? installPath = hostServiceKey?.GetValue("InstallPath") as string;
         string configPath = string.Format(ConfigFileNameTemplate, settings.HostService);
 
-        // When the registry key or its InstallPath value is missing, the configured default
-        // install path is used, so the result always points at "<HostService>.exe.config" in one
-        // of the two folders.
+        // When the registry (Registry.LocalMachine is null off Windows), the key or its InstallPath
+        // value is missing, the configured default install path is used, so the result always
+        // points at "<HostService>.exe.config" in one of the two folders.
         return Path.Combine(installPath ?? settings.DefaultInstallPath, configPath);
     }
  

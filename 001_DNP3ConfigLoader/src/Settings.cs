@@ -19,7 +19,7 @@ public class Settings : IDefineSettings
     private static dynamic s_section = null!;
     /// <summary>
     /// This map holds the parsed PollingIntervals for each class. It is static and shared by all
-    /// instances, and it is replaced as a whole each time DefineSettings parses a non-blank value.
+    /// instances, and it is replaced as a whole each time the constructor parses a non-blank value.
     /// </summary>
     private static Dictionary<PointClass, double> s_pollingIntervals = [];
 
@@ -27,7 +27,8 @@ public class Settings : IDefineSettings
 
     /// <summary>
     /// Creates a new <see cref="Settings"/> carrying the values bound to the section that
-    /// <see cref="DefineSettings"/> defined; before it runs, every property keeps its initial value.
+    /// <see cref="DefineSettings"/> defined, and parses the bound PollingIntervals; before it runs,
+    /// every property keeps its initial value.
     /// </summary>
     public Settings()
     {
@@ -42,6 +43,20 @@ public class Settings : IDefineSettings
             if (value is not null)
                 property.SetValue(this, value);
         }
+
+        // Parse polling interval configuration when available
+        string? pollingIntervals = s_section.PollingIntervals as string;
+        // A blank or whitespace-only setting leaves s_pollingIntervals as it was, so every class
+        // then reports an interval of 0 from GetPollingInterval.
+        if (string.IsNullOrWhiteSpace(pollingIntervals))
+            return;
+
+        // Every class named in an entry maps to that entry's interval, so "Class1,Class2=2" yields
+        // Class1 -> 2 and Class2 -> 2. If a class appears in more than one entry, ToDictionary
+        // throws ArgumentException, so each class may be listed only once across the whole string.
+        s_pollingIntervals = ParsePollingIntervals(pollingIntervals)
+            .SelectMany(intervalClasses => intervalClasses.Item1.Select(pointClass => (pointClass, intervalClasses.Item2)))
+            .ToDictionary(item => item.pointClass, item => item.Item2);
     }
 
     // Properties
@@ -236,7 +251,7 @@ public class Settings : IDefineSettings
     /// <param name="settingsCategory">The settings category to use.</param>
     public static void DefineSettings(Gemstone.Configuration.Settings settings, string settingsCategory)
     {
-        // Every assignment below and the PollingIntervals read at the end depend on this section.
+        // Every assignment below depends on this section, as do the reads in the constructor.
         // It must therefore be captured before any of them run.
         s_section = settings[settingsCategory];
 
@@ -284,20 +299,6 @@ public class Settings : IDefineSettings
         // The 30_000 ms default is 30 seconds, and the 1000 ms command delay is 1 second between
         // console commands.
         s_section.ProcessTimeoutMilliseconds = (ProcessTimeoutMilliseconds: 30_000, "Timeout in milliseconds for host console process");
-        
-        // Parse polling interval configuration when available
-        string? pollingIntervals = s_section.PollingIntervals as string;
-        // A blank or whitespace-only setting leaves s_pollingIntervals as it was, so every class
-        // then reports an interval of 0 from GetPollingInterval.
-        if (string.IsNullOrWhiteSpace(pollingIntervals))
-            return;
-
-        // Every class named in an entry maps to that entry's interval, so "Class1,Class2=2" yields
-        // Class1 -> 2 and Class2 -> 2. If a class appears in more than one entry, ToDictionary
-        // throws ArgumentException, so each class may be listed only once across the whole string.
-        s_pollingIntervals = ParsePollingIntervals(pollingIntervals)
-            .SelectMany(intervalClasses => intervalClasses.Item1.Select(pointClass => (pointClass, intervalClasses.Item2)))
-            .ToDictionary(item => item.pointClass, item => item.Item2);
     }
 
     /// <summary>
@@ -322,7 +323,7 @@ public class Settings : IDefineSettings
 
     /// <summary>
     /// Returns the classes and their shared interval in seconds. Any malformed entry throws
-    /// FormatException, which stops DefineSettings before s_pollingIntervals is assigned, so the
+    /// FormatException, which stops the constructor before s_pollingIntervals is assigned, so the
     /// previous map stays in place.
     /// </summary>
     private static (PointClass[], double) ParseIntervalEntry(string pollingInterval)
