@@ -6,6 +6,7 @@ namespace DNP3ConfigLoader.Tests;
 /// Runs the loader end to end. The tests share the settings file, the console and the working
 /// folder of the process, so they run one at a time in this class.
 /// </summary>
+[Collection("Loader")]
 public sealed class ProgramTests : IDisposable
 {
     private readonly LoaderRun m_run = new();
