@@ -9,7 +9,7 @@ public class IndexMapping
     /// Gets or sets the measurement whose <c>PointID</c> is the mapping's <c>ID</c>. The PointID is read
     /// when the mapping file is written, after pending measurement inserts have been given theirs.
     /// </summary>
-    public required Measurement Measurement { get; set; }
+    public Measurement Measurement { get; set; } = null!;
 
     /// <summary>
     /// Gets or sets the source type name (e.g., <c>"BinaryInput"</c>, <c>"AnalogInput"</c>).

@@ -27,22 +27,13 @@ public class Settings : IDefineSettings
 
     /// <summary>
     /// Creates a new <see cref="Settings"/> carrying the values bound to the section that
-    /// <see cref="DefineSettings"/> defined, and parses the bound PollingIntervals; before it runs,
-    /// every property keeps its initial value.
+    /// <see cref="DefineSettings"/> defined, and parses the bound PollingIntervals.
     /// </summary>
     public Settings()
     {
-        if (s_section is null)
-            return;
-
         // Each settable property takes the bound value of the setting with the same name
         foreach (PropertyInfo property in typeof(Settings).GetProperties().Where(property => property.CanWrite))
-        {
-            object? value = s_section[property.Name];
-
-            if (value is not null)
-                property.SetValue(this, value);
-        }
+            property.SetValue(this, s_section[property.Name]);
 
         // Parse polling interval configuration when available
         string? pollingIntervals = s_section.PollingIntervals as string;

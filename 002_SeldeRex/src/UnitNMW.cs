@@ -42,7 +42,10 @@ public class UnitNMW : SCADACalcBase
     public override IReadOnlyList<ArgumentSlot> GetArgumentLayout(int populatedSlotCount)
     {
         // The layout is 1 plant total, then N unit MWs, N breakers and N outputs; for example, 7
-        // slots gives N = 2.
+        // slots gives N = 2. Any other count is refused here, before a slot is left unfilled.
+        if ((populatedSlotCount - 1) % 3 != 0)
+            throw new InvalidOperationException("Total CIM slot count must be of the form 3N+1 (plant total plus N unit MWs, N unit breakers, and N outputs).");
+
         int units = (populatedSlotCount - 1) / 3;
         ArgumentSlot[] layout = new ArgumentSlot[populatedSlotCount];
 
@@ -58,17 +61,6 @@ public class UnitNMW : SCADACalcBase
             layout[1 + (units * 2) + i] = new ArgumentSlot(4, SlotDirection.Output, SignalType.ALOG, SlotArityRole.Repeatable, "unit net MW", "NMW");
 
         return layout;
-    }
-
-    /// <inheritdoc />
-    public override void Initialize()
-    {
-        base.Initialize();
-
-        // Outputs are counted together with inputs here, since only the output slots are held
-        // outside the input keys.
-        if ((InputMeasurementKeys.Length + OutputMeasurements.Length - 1) % 3 != 0)
-            throw new InvalidOperationException("Total CIM slot count must be of the form 3N+1 (plant total plus N unit MWs, N unit breakers, and N outputs).");
     }
 
     /// <inheritdoc />

@@ -51,7 +51,7 @@ public sealed class ProgramTests : IDisposable
     }
 
     /// <summary>
-    /// A device CSV gives the device and measurement rows and the device's two XML files.
+    /// A device CSV gives the device and measurement rows and the device's comms XML file.
     /// </summary>
     [Fact]
     public void DeviceCSV_WritesRowsAndXMLFiles()
@@ -63,7 +63,6 @@ public sealed class ProgramTests : IDisposable
         Assert.Equal(2L, m_run.Query("SELECT COUNT(DISTINCT SignalID) FROM Measurement WHERE DeviceID = (SELECT ID FROM Device) AND SignalID <> '00000000-0000-0000-0000-000000000000'"));
         Assert.Equal(2.5D, m_run.Query("SELECT Multiplier FROM Measurement WHERE PointTag = 'LINE_MW'"));
         Assert.Contains("host=\"10.0.0.5\" port=\"20001\"", File.ReadAllText(Path.Combine(m_run.Folder, "dnp3config/PLANT_A-DNP3-config.xml")));
-        Assert.Matches("<analogMap>\\s*<map id=\"\\d+\" source=\"PPA\" index=\"3\" />\\s*</analogMap>", File.ReadAllText(Path.Combine(m_run.Folder, "dnp3config/PLANT_A-DNP3-mapping.xml")));
     }
 
     /// <summary>

@@ -131,14 +131,6 @@ internal sealed class AdapterHarness<TAdapter> : IDisposable where TAdapter : Ad
     public IMeasurement Last(string tag) => Published.Last(measurement => measurement.Key == Key(tag));
 
     /// <summary>
-    /// Waits up to five seconds until at least <paramref name="count"/> measurements are published,
-    /// for scheduled calculations.
-    /// </summary>
-    /// <param name="count">Number of published measurements to wait for.</param>
-    /// <returns><c>true</c> when they were published in time.</returns>
-    public bool WaitForPublished(int count) => SpinWait.SpinUntil(() => Published.Length >= count, TimeSpan.FromSeconds(5));
-
-    /// <summary>
     /// Runs one scheduled evaluation now, as the adapter's schedule timer does when it elapses.
     /// </summary>
     public void RunScheduled() =>

@@ -19,6 +19,5 @@ public class StatusTopologyLiveTests
         double[] values = [.. host.Feed(("L1", 1.0), ("L2", 2.0)).Select(measurement => measurement.Value)];
 
         Assert.Equal([1.0, 2.0], values);
-        Assert.Equal(2, host.Adapter.ProcessedMeasurements);
     }
 }

@@ -22,4 +22,15 @@ public class UnitNMWTests
         Assert.Equal([25.0, 100.0], host.Values("N1"));
         Assert.Equal([75.0, 0.0], host.Values("N2"));
     }
+
+    /// <summary>
+    /// A slot count that is not 3N+1 stops Initialize with the adapter's own message.
+    /// </summary>
+    [Fact]
+    public void InitializeRejectsSlotCountNotThreeNPlusOne()
+    {
+        InvalidOperationException error = Assert.Throws<InvalidOperationException>(() => new AdapterHarness<UnitNMW>("InputMeasurementKeys={TOT; U1; U2; B1; B2}; OutputMeasurements=N1", ["TOT ALOG", "U1 ALOG", "U2 ALOG", "B1 DIGI", "B2 DIGI", "N1 ALOG"]));
+
+        Assert.StartsWith("Total CIM slot count must be of the form 3N+1", error.Message);
+    }
 }
