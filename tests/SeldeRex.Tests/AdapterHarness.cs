@@ -122,13 +122,21 @@ internal sealed class AdapterHarness<TAdapter> : IDisposable where TAdapter : Ad
     /// Gets the values published for a point tag, in order.
     /// </summary>
     /// <param name="tag">Output point tag.</param>
-    public double[] Values(string tag) => [.. Published.Where(measurement => measurement.Key == Key(tag)).Select(measurement => measurement.Value)];
+    public double[] Values(string tag)
+    {
+        MeasurementKey key = Key(tag);
+        return [.. Published.Where(measurement => measurement.Key == key).Select(measurement => measurement.Value)];
+    }
 
     /// <summary>
     /// Gets the last measurement published for a point tag.
     /// </summary>
     /// <param name="tag">Output point tag.</param>
-    public IMeasurement Last(string tag) => Published.Last(measurement => measurement.Key == Key(tag));
+    public IMeasurement Last(string tag)
+    {
+        MeasurementKey key = Key(tag);
+        return Published.Last(measurement => measurement.Key == key);
+    }
 
     /// <summary>
     /// Runs one scheduled evaluation now, as the adapter's schedule timer does when it elapses.

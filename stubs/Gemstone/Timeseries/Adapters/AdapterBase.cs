@@ -198,10 +198,8 @@ public abstract partial class AdapterBase : IDisposable
         }
         else
         {
-            DataTable? table = dataSource?.Tables[measurementTable];
-
             keys = text.Split([';', ','], StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
-                .Select(entry => FindRow(table, entry) is DataRow row ? GetMeasurementKey(row) : MeasurementKey.Undefined);
+                .Select(entry => FindRow(dataSource, measurementTable, entry) is DataRow row ? GetMeasurementKey(row) : MeasurementKey.Undefined);
         }
 
         return [.. keys.Where(key => !skipUndefined || !ReferenceEquals(key, MeasurementKey.Undefined))];
@@ -263,10 +261,10 @@ public abstract partial class AdapterBase : IDisposable
     }
 
     // A signal ID, else the key text in the ID column, else the point tag
-    private static DataRow? FindRow(DataTable? table, string entry) =>
-        table?.Rows.Cast<DataRow>().FirstOrDefault(row => Guid.TryParse(entry, out Guid signalID)
-            ? DataSourceLookups.GetSignalID(row) == signalID
-            : string.Equals(row["ID"].ToString(), entry, StringComparison.OrdinalIgnoreCase) || string.Equals(row["PointTag"].ToString(), entry, StringComparison.OrdinalIgnoreCase));
+    private static DataRow? FindRow(DataSet? dataSource, string measurementTable, string entry) =>
+        Guid.TryParse(entry, out Guid signalID)
+            ? dataSource.LookupMetadata(signalID, measurementTable)
+            : dataSource?.Tables[measurementTable]?.Rows.Cast<DataRow>().FirstOrDefault(row => string.Equals(row["ID"].ToString(), entry, StringComparison.OrdinalIgnoreCase) || string.Equals(row["PointTag"].ToString(), entry, StringComparison.OrdinalIgnoreCase));
 
     private static MeasurementKey GetMeasurementKey(DataRow row) =>
         MeasurementKey.LookUpOrCreate(DataSourceLookups.GetSignalID(row), row["ID"].ToString() ?? "", new MeasurementMetadata
