@@ -109,9 +109,9 @@ public static class AdapterInitializer
                 }
 
                 Console.WriteLine();
-                // This counts the whole acronym list, including any left unsent after a write
-                // failure.
-                Console.WriteLine($"Initialized {processedAcronyms.Count():N0} adapters.");
+                // This counts the commands sent; acronyms left unsent after a write failure are not
+                // included.
+                Console.WriteLine($"Initialized {commandCount:N0} adapters.");
             }
             else
             {
@@ -191,9 +191,8 @@ public static class AdapterInitializer
                         }
                     }
 
-                    // "connected" also matches "disconnected", so such a line sets the flag as
-                    // well.
-                    if (filteredLine.Contains("connected"))
+                    // A "disconnected" line contains "connected" too, but does not set the flag.
+                    if (filteredLine.Contains("connected") && !filteredLine.Contains("disconnected"))
                         connected = true;
                 }
             }

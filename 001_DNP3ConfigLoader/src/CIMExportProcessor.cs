@@ -85,7 +85,7 @@ public static class CIMExportProcessor
             csvWriter.WriteLine("Name,Substation,Connection,TagMapFileName");
 
             foreach (CIMDevice device in devices.Values)
-                csvWriter.WriteLine($"{device.Name},{device.Substation},{device.Connection},{device.TagMapFileName}");
+                csvWriter.WriteLine($"{CSVField(device.Name)},{CSVField(device.Substation)},{device.Connection},{CSVField(device.TagMapFileName)}");
         }
 
         // Generate tag map file for each device
@@ -152,7 +152,7 @@ public static class CIMExportProcessor
                 string invertXBit = row.GetValueOrDefault("InvertXBit", "FALSE")?.Trim() ?? "";
                 string adjustedInvertXBit = string.IsNullOrEmpty(invertXBit) ? "FALSE" : invertXBit;
 
-                tagMapWriter.WriteLine($"{mapType},{pseudoIndex},{tagName},{alternateTag},{adjustedScale},{adjustedOffset},{adjustedNegate},{adjustedConcatenate},{adjustedInvertSBit},{adjustedInvertXBit}");
+                tagMapWriter.WriteLine($"{mapType},{pseudoIndex},{CSVField(tagName)},{CSVField(alternateTag)},{adjustedScale},{adjustedOffset},{adjustedNegate},{adjustedConcatenate},{adjustedInvertSBit},{adjustedInvertXBit}");
             }
 
             processedDevceCount++;
@@ -164,4 +164,11 @@ public static class CIMExportProcessor
 
         Console.WriteLine($"     Processed {processedDevceCount:N0} devices and created tag map files in \"{processParams.TagMapDirectory}\" directory");
     }
+
+    /// <summary>
+    /// Quotes a CSV field that holds a comma or a double quote, doubling its quotes, so that
+    /// <see cref="Common.ParseCSVLine"/> reads it back as one field.
+    /// </summary>
+    private static string CSVField(string value) =>
+        value.Contains(',') || value.Contains('"') ? $"\"{value.Replace("\"", "\"\"")}\"" : value;
 }

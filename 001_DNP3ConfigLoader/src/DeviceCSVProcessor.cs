@@ -229,7 +229,7 @@ public static class DeviceCSVProcessor
 
         // Generate the DNP3 device configuration file from the device template
         string[] connInfo = deviceInfo.Connection.Split(':');
-        string hostIP = connInfo.Length > 0 ? connInfo[0] : "127.0.0.1";
+        string hostIP = connInfo[0].Length > 0 ? connInfo[0] : "127.0.0.1";
         string port = connInfo.Length > 1 ? connInfo[1] : processParams.Settings.DefaultDNP3Port.ToString();
 
         string deviceConfiguration = processParams.DeviceTemplate
@@ -726,11 +726,11 @@ public static class DeviceCSVProcessor
             string variableList = $"first={firstIntermediateRecord.SignalID}; " +
                                   $"second={secondIntermediateRecord.SignalID}";
 
-            // The expression packs two bits. Example: first = 1 and second = 0 give (1 << 1) OR 0
-            // = 2; both set gives 3.
+            // The expression packs two bits, the high one from second (!HIGH) and the low one from
+            // first (!LOW). Example: second = 1 and first = 0 give (1 << 1) OR 0 = 2; both set gives 3.
             string parameters = $"VariableList={{{variableList}}}; " +
                                 $"OutputMeasurements={measurementRecord.SignalID}; " +
-                                $"ExpressionText={{(CAST(first, int) AND 1) << 1 OR ((CAST(second, int) AND 1))}}; " +
+                                $"ExpressionText={{(CAST(second, int) AND 1) << 1 OR ((CAST(first, int) AND 1))}}; " +
                                 $"CalculationInterval={processParams.Settings.DigitalPollingInterval}; " +
                                 $"LagTime={processParams.Settings.ValidTimeRange}; " +
                                 $"LeadTime={processParams.Settings.ValidTimeRange}; " +

@@ -108,19 +108,6 @@ internal class Program
             if (connectionString == null)
                 throw new ArgumentNullException(nameof(connectionString), "Failed to load connection string from host service configuration.");
 
-            // The connection string is split into a case-insensitive dictionary so the two keys
-            // below overwrite any existing entry regardless of how it was cased in the config
-            // file, instead of adding a duplicate key.
-            Dictionary<string, string> connectionSettings = connectionString.ParseKeyValuePairs(';', '=', '{', '}', true);
-            // These two values are forced on every connection string read from the host config
-            // file, replacing whatever the file held; strings supplied directly through settings
-            // skip this block and are used unchanged.
-            connectionSettings["Trusted_Connection"] = "true";
-            connectionSettings["TrustServerCertificate"] = "true";
-            // Rejoining with the same delimiters and brace quoting keeps values that contain ';'
-            // or '=' wrapped in braces, so they survive the round trip.
-            connectionString = connectionSettings.JoinKeyValuePairs(';', '=', '{', '}');
-
             // Get data provider string from file if it was not defined in settings
             dataProviderString =
                 !string.IsNullOrWhiteSpace(settings.DataProviderString) ? settings.DataProviderString :
@@ -133,6 +120,26 @@ internal class Program
 
             if (dataProviderString == null)
                 throw new ArgumentNullException(nameof(dataProviderString), "Failed to load data provider string from host service configuration.");
+
+            // The connection string is split into a case-insensitive dictionary so the two keys
+            // below overwrite any existing entry regardless of how it was cased in the config
+            // file, instead of adding a duplicate key.
+            Dictionary<string, string> connectionSettings = connectionString.ParseKeyValuePairs(';', '=', '{', '}', true);
+            // A SQL Server connection string read from the host config file is forced to trust the
+            // server certificate, and to use integrated security unless it names a SQL login; other
+            // providers, such as SQLite, do not know these keywords. Strings supplied directly
+            // through settings skip this block and are used unchanged.
+            if (GetCoreDataProviderString(dataProviderString).Contains("Microsoft.Data.SqlClient"))
+            {
+                if (!connectionSettings.ContainsKey("User ID"))
+                    connectionSettings["Trusted_Connection"] = "true";
+
+                connectionSettings["TrustServerCertificate"] = "true";
+            }
+
+            // Rejoining with the same delimiters and brace quoting keeps values that contain ';'
+            // or '=' wrapped in braces, so they survive the round trip.
+            connectionString = connectionSettings.JoinKeyValuePairs(';', '=', '{', '}');
         }
 
         // The provider string is normalized only at this point, so a legacy System.Data.SQLite or

@@ -1,6 +1,7 @@
 using Gemstone.Configuration;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 
@@ -330,10 +331,9 @@ public class Settings : IDefineSettings
         // accepted. An empty name, as in "Class1,,Class2", fails with a FormatException.
         PointClass[] pointClasses = [.. parts[0].Trim().Split(',').Select(ParsePointClass)];
 
-        // double.TryParse uses the current culture here. Under a culture that writes the decimal
-        // separator as a comma, "0.5" will not parse the way it does under invariant culture. Zero
-        // and negative values are not rejected.
-        if (!double.TryParse(parts[1].Trim(), out double result))
+        // The interval is read with the invariant culture, so "0.5" is half a second whatever the
+        // machine's culture. Zero and negative values are not rejected.
+        if (!double.TryParse(parts[1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out double result))
             throw new FormatException($"Expected interval number of seconds, got {parts[1]}");
 
         return (pointClasses, result);

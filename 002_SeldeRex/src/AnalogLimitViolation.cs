@@ -48,7 +48,7 @@ public class AnalogLimitViolation : SCADACalcBase
             else
             {
                 var flags = GetStateFlags(key);
-                if ((flags & (MeasurementStateFlags.MeasurementError | MeasurementStateFlags.OverRangeError)) != 0)
+                if ((flags & (MeasurementStateFlags.MeasurementError | MeasurementStateFlags.OverRangeError | MeasurementStateFlags.UnderRangeError)) != 0)
                 {
                     currentlyInViolation = true;
                     // The loop stops at the first error, so the missing inputs after it are not

@@ -37,11 +37,11 @@ public class AnalogOes : AnalogAdd
         ArgumentSlot[] slots = new ArgumentSlot[populatedSlotCount];
 
         // ARG1 is Output (Analog) (the sum), always the first slot.
-        slots[0] = new ArgumentSlot(2, SlotDirection.Output, SignalType.ALOG, SlotArityRole.Fixed, "sum", "SUM");
+        slots[0] = new ArgumentSlot(1, SlotDirection.Output, SignalType.ALOG, SlotArityRole.Fixed, "sum", "SUM");
 
         // ARG2..ARGn are Input (Analog) (the addends, 1..N).
         for (int slot = 0; slot < inputCount; slot++)
-            slots[1 + slot] = new ArgumentSlot(1, SlotDirection.Input, SignalType.ALOG, SlotArityRole.Repeatable, "addend", "ADD");
+            slots[1 + slot] = new ArgumentSlot(2 + slot, SlotDirection.Input, SignalType.ALOG, SlotArityRole.Repeatable, "addend", "ADD");
 
         return slots;
     }

@@ -171,6 +171,10 @@ public abstract class SCADAFilterBase : FilterAdapterBase, ISCADACalc
             // Clear measurement cache if input measurements selection has changed
             if (TrackLatestMeasurements)
                 LatestMeasurements.ClearMeasurementCache();
+
+            // Inputs processed under the old selection no longer count toward Status
+            lock (m_lastProcessedInputsLock)
+                m_lastProcessedInputs.Clear();
         }
     }
 

@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace DNP3ConfigLoader.Tests;
@@ -26,6 +27,21 @@ public sealed class LoaderFaultTests : IDisposable
     }
 
     /// <summary>
+    /// The concatenation calculator shifts the !HIGH intermediate into the high bit and keeps the
+    /// !LOW one as the low bit.
+    /// </summary>
+    [Fact]
+    public void Concatenation_ShiftsHighIntermediateIntoHighBit()
+    {
+        RunTagMap(["binary,7,BRKR,,,,,TRUE"]);
+
+        string parameters = (string)m_run.Query("SELECT ConnectionString FROM CustomActionAdapter")!;
+        string shifted = Regex.Match(parameters, @"\(CAST\((\w+), int\) AND 1\) << 1").Groups[1].Value;
+
+        Assert.Contains($"{shifted}={m_run.Query("SELECT SignalID FROM Measurement WHERE PointTag = 'BRKR!HIGH'")}", parameters);
+    }
+
+    /// <summary>
     /// The PollingIntervals value of the settings file sets the concatenation calculator's interval.
     /// </summary>
     [Fact]
@@ -38,16 +54,25 @@ public sealed class LoaderFaultTests : IDisposable
 
     /// <summary>
     /// Without database settings the host service's config file in the default install path is
-    /// read: a missing file and a file without a connection string stop the run with their errors.
+    /// read: a missing file and a file without a connection string stop the run with their errors;
+    /// a SQLite connection string in it opens as it stands.
     /// </summary>
     [Fact]
     public void BlankDatabaseSettings_ReadHostServiceConfigFromDefaultInstallPath()
     {
-        File.WriteAllLines(LoaderRun.INIPath, ["[System]", $"DefaultInstallPath={m_run.Folder}"]);
+        File.WriteAllLines(LoaderRun.INIPath, ["[System]", $"DefaultInstallPath={m_run.Folder}", $"TemplateDirectory={AppContext.BaseDirectory}template/"]);
         Assert.EndsWith("openPDC.exe.config\" cannot be found.", Assert.Throws<InvalidOperationException>(() => m_run.RunMain()).Message);
 
         File.WriteAllText(Path.Combine(m_run.Folder, "openPDC.exe.config"), "<configuration><systemSettings /></configuration>");
         Assert.StartsWith("Failed to load connection string", Assert.Throws<ArgumentNullException>(() => m_run.RunMain()).Message);
+
+        File.WriteAllText(Path.Combine(m_run.Folder, "openPDC.exe.config"), $"""
+            <configuration><systemSettings>
+              <add name="ConnectionString" value="Data Source={m_run.Folder}/host.db; Pooling=False" />
+              <add name="DataProviderString" value="AssemblyName=System.Data.SQLite; ConnectionType=System.Data.SQLite.SQLiteConnection" />
+            </systemSettings></configuration>
+            """);
+        Assert.Contains($"Database Connection String: Data Source={m_run.Folder}/host.db; Pooling=False", m_run.RunMain());
     }
 
     /// <summary>

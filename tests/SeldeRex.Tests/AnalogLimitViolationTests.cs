@@ -9,7 +9,7 @@ namespace SeldeRex.Tests;
 public class AnalogLimitViolationTests
 {
     /// <summary>
-    /// The output's S bit is set while any input is missing or flagged over range or in error.
+    /// The output's S bit is set while any input is missing or flagged over range, under range or in error.
     /// </summary>
     [Fact]
     public void PublishesViolationWhileAnyInputIsMissingOrInError()
@@ -19,7 +19,9 @@ public class AnalogLimitViolationTests
         host.Feed(("A", 1.0));
         host.Feed(("B", 2.0));
         host.Feed(("B", 2.0, MeasurementStateFlags.OverRangeError));
+        host.Feed(("B", 2.0));
+        host.Feed(("B", -5.0, MeasurementStateFlags.UnderRangeError));
 
-        Assert.Equal([1.0, 0.0, 1.0], host.Values("VIO"));
+        Assert.Equal([1.0, 0.0, 1.0, 0.0, 1.0], host.Values("VIO"));
     }
 }

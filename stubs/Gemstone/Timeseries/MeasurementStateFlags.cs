@@ -53,7 +53,7 @@ public enum MeasurementStateFlags : uint
     WarningLow = 1 << 7,
 
     /// <summary>
-    /// The value is outside its valid range.
+    /// The value is above its valid range.
     /// </summary>
     OverRangeError = 1 << 8,
 
@@ -65,5 +65,10 @@ public enum MeasurementStateFlags : uint
     /// <summary>
     /// The value itself is invalid; a flag of its own, apart from <see cref="BadData"/>.
     /// </summary>
-    BadValue = 1 << 10
+    BadValue = 1 << 10,
+
+    /// <summary>
+    /// The value is below its valid range.
+    /// </summary>
+    UnderRangeError = 1 << 11
 }
