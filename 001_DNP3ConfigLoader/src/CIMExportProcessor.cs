@@ -89,7 +89,7 @@ public static class CIMExportProcessor
         }
 
         // Generate tag map file for each device
-        int processedDevceCount = 0;
+        int processedDeviceCount = 0;
 
         foreach (CIMDevice device in devices.Values)
         {
@@ -155,14 +155,14 @@ public static class CIMExportProcessor
                 tagMapWriter.WriteLine($"{mapType},{pseudoIndex},{CSVField(tagName)},{CSVField(alternateTag)},{adjustedScale},{adjustedOffset},{adjustedNegate},{adjustedConcatenate},{adjustedInvertSBit},{adjustedInvertXBit}");
             }
 
-            processedDevceCount++;
+            processedDeviceCount++;
 
             // Progress is printed every 25 devices.
-            if (processedDevceCount % 25 == 0)
-                Console.WriteLine($"     Processed {processedDevceCount:N0} devices...");
+            if (processedDeviceCount % 25 == 0)
+                Console.WriteLine($"     Processed {processedDeviceCount:N0} devices...");
         }
 
-        Console.WriteLine($"     Processed {processedDevceCount:N0} devices and created tag map files in \"{processParams.TagMapDirectory}\" directory");
+        Console.WriteLine($"     Processed {processedDeviceCount:N0} devices and created tag map files in \"{processParams.TagMapDirectory}\" directory");
     }
 
     /// <summary>

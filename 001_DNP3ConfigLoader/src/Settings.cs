@@ -47,8 +47,8 @@ public class Settings : IDefineSettings
         // Class1 -> 2 and Class2 -> 2. If a class appears in more than one entry, ToDictionary
         // throws ArgumentException, so each class may be listed only once across the whole string.
         s_pollingIntervals = ParsePollingIntervals(pollingIntervals)
-            .SelectMany(intervalClasses => intervalClasses.Item1.Select(pointClass => (pointClass, intervalClasses.Item2)))
-            .ToDictionary(item => item.pointClass, item => item.Item2);
+            .SelectMany(intervalClasses => intervalClasses.PointClasses.Select(pointClass => (pointClass, intervalClasses.Interval)))
+            .ToDictionary(item => item.pointClass, item => item.Interval);
     }
 
     // Properties
@@ -306,7 +306,7 @@ public class Settings : IDefineSettings
     /// dropped, so a trailing ';' or ";;" is tolerated. Parsing is lazy and runs only when the
     /// caller enumerates the sequence.
     /// </summary>
-    private static IEnumerable<(PointClass[] Item1, double Item2)> ParsePollingIntervals(string pollingIntervals) =>
+    private static IEnumerable<(PointClass[] PointClasses, double Interval)> ParsePollingIntervals(string pollingIntervals) =>
         pollingIntervals
             .Split(';')
             .Select(interval => interval.Trim())

@@ -61,11 +61,11 @@ public class AnalogConditional2ndOrderEqu : SCADACalcBase
     protected override void OnProcessMeasurements(IEnumerable<IMeasurement> measurements)
     {
         var coeffKey = InputMeasurementKeys[0];
-        var value2NdKey = InputMeasurementKeys[1];
+        var valueKey = InputMeasurementKeys[1];
         var switchKey = InputMeasurementKeys[2];
 
         bool hasCoeff = HasLatestMeasurement(coeffKey);
-        bool hasValue = HasLatestMeasurement(value2NdKey);
+        bool hasValue = HasLatestMeasurement(valueKey);
         bool hasSwitch = HasLatestMeasurement(switchKey);
 
         // A bad quality switch/control input means the substation CPU is failing, need to hold previous ARG4 (Holds or PublishResult)
@@ -81,7 +81,7 @@ public class AnalogConditional2ndOrderEqu : SCADACalcBase
         {
             // The analog inputs are only checked in run mode. In stop mode the output is 0 no
             // matter what their quality is.
-            if (IsQualityGarbage(coeffKey) || IsQualityGarbage(value2NdKey))
+            if (IsQualityGarbage(coeffKey) || IsQualityGarbage(valueKey))
             {
                 // Bad quality coefficient or second-order value inputs, causes hold on previous value
                 PublishHold();
@@ -90,9 +90,9 @@ public class AnalogConditional2ndOrderEqu : SCADACalcBase
 
             // Run: ARG4 = ARG2 * ARG1^2
             double coeff = GetValue(coeffKey);
-            double value = GetValue(value2NdKey);
+            double value = GetValue(valueKey);
             var flags = (hasCoeff ? GetStateFlags(coeffKey) : MeasurementStateFlags.BadData)
-                      | (hasValue ? GetStateFlags(value2NdKey) : MeasurementStateFlags.BadData)
+                      | (hasValue ? GetStateFlags(valueKey) : MeasurementStateFlags.BadData)
                       | (hasSwitch ? GetStateFlags(switchKey) : MeasurementStateFlags.BadData);
 
             // The result is ARG2 times ARG1 squared, so the coefficient's sign drops out. For

@@ -117,8 +117,8 @@ namespace SeldeRex
                 if (thresholdCheck)
                 {
                     double nominal = m_nominalKVs[i];
-                    // A nonzero nominal gives 0%, so that input is always skipped. Example: |60|
-                    // against nominal 115 gives about 52.2%, so it passes.
+                    // A nominal of zero or less gives 0%, so that input is always skipped. Example:
+                    // |60| against nominal 115 gives about 52.2%, so it passes.
                     double pctOfNominal = nominal > 0.0D
                         ? Math.Abs(GetValue(kvKey)) / nominal * 100.0D
                         : 0.0D;

@@ -65,7 +65,7 @@ public abstract class SCADACalcBase : FacileActionAdapterBase, ISCADACalc
     public virtual int MaximumArgumentCount => MinimumArgumentCount;
 
     /// <summary>
-    /// Indicates whether populated <see cref="ArgumentKind.Input"/> slots for this adapter may be accepted in any order,
+    /// Indicates whether populated <see cref="SlotDirection.Input"/> slots for this adapter may be accepted in any order,
     /// in which case the calculation itself is expected to keep its operand handling commutative. Default is <c>true</c>.
     /// </summary>
     public virtual bool CommutativeVariableInputs => true;

@@ -16,7 +16,7 @@ internal static class SCADAHelpers
     /// type.
     /// </summary>
     public const double DefaultValidTimeTolerance = SeldeRex.SCADAFilterBase.DefaultValidTimeTolerance;
-    internal const bool DefaultTrackLatestUpdates = SeldeRex.SCADAFilterBase.DefaultTrackLatestMeasurements;
+    internal const bool DefaultTrackLatestMeasurements = SeldeRex.SCADAFilterBase.DefaultTrackLatestMeasurements;
 
     public const double AnalogNullSentinel = -1E34;
     public const double AnalogNullEpsilon = 1E30;

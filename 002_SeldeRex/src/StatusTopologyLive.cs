@@ -16,13 +16,13 @@ public class StatusTopologyLive : SCADAFilterBase
 {
     #region [ Properties ]
 
-    /// <inheritdoc cref="SCADACalcBase.EMSNames" />
+    /// <inheritdoc cref="SCADAFilterBase.EMSNames" />
     public override IReadOnlyList<string> EMSNames => ["LIVE"];
 
-    /// <inheritdoc cref="SCADACalcBase.MinimumArgumentCount" />
+    /// <inheritdoc cref="SCADAFilterBase.MinimumArgumentCount" />
     public override int MinimumArgumentCount => 1;
 
-    /// <inheritdoc cref="SCADACalcBase.MaximumArgumentCount" />
+    /// <inheritdoc cref="SCADAFilterBase.MaximumArgumentCount" />
     public override int MaximumArgumentCount => int.MaxValue;
 
     #endregion
