@@ -46,7 +46,7 @@ public class AnalogConditional2ndOrderEqu : SCADACalcBase
         {
             // The persisted flags are stored as a uint inside a double, so they are cast back
             // through uint. The -1e34 default is only used if the key is missing.
-            m_previousValue = GetPersistedValue("m_previousValue", -1e34);
+            m_previousValue = GetPersistedValue("m_previousValue", SCADAHelpers.AnalogNullSentinel);
             m_previousFlags = (MeasurementStateFlags)(uint)GetPersistedValue("m_previousFlags", 0d);
             m_hasPrevious = true;
         }

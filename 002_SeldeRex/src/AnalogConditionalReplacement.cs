@@ -43,7 +43,7 @@ public class AnalogConditionalReplacement : SCADACalcBase
 
         if (HasPersistedValue("m_previousValue"))
         {
-            m_previousValue = GetPersistedValue("m_previousValue", -1e34);
+            m_previousValue = GetPersistedValue("m_previousValue", SCADAHelpers.AnalogNullSentinel);
             m_previousFlags = (MeasurementStateFlags)(uint)GetPersistedValue("m_previousFlags", 0d);
             m_hasPrevious = true;
         }

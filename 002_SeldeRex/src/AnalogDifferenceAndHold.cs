@@ -39,7 +39,7 @@ public class AnalogDifferenceAndHold : SCADACalcBase
 
         if (HasPersistedValue("m_previous"))
         {
-            m_previous = GetPersistedValue("m_previous", -1e34);
+            m_previous = GetPersistedValue("m_previous", SCADAHelpers.AnalogNullSentinel);
             m_previousFlags = (MeasurementStateFlags)(uint)GetPersistedValue("m_previousFlags", 0d);
             m_hasPrevious = true;
         }

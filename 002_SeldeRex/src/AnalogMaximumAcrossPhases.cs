@@ -38,7 +38,7 @@ public class AnalogMaximumAcrossPhases : SCADACalcBase
 
         if (HasPersistedValue("m_previousMax"))
         {
-            m_previousMax = GetPersistedValue("m_previousMax", -1e34);
+            m_previousMax = GetPersistedValue("m_previousMax", SCADAHelpers.AnalogNullSentinel);
             m_previousFlags = (MeasurementStateFlags)(uint)GetPersistedValue("m_previousFlags", 0d);
             m_hasPreviousMax = true;
         }

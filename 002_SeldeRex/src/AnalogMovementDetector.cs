@@ -59,7 +59,7 @@ public class AnalogMovementDetector : SCADACalcBase
         if (!HasPersistedValue(nameof(m_previous)))
             return;
 
-        m_previous = GetPersistedValue(nameof(m_previous), -1.0E34);
+        m_previous = GetPersistedValue(nameof(m_previous), AnalogNullSentinel);
         m_lastStatus = GetPersistedStatus(nameof(m_lastStatus)) != 0;
         // Marking the previous value as present makes the first sample after a restart get
         // compared, not reseeded as OFF.

@@ -55,7 +55,7 @@ public class AnalogRunningMaximum : SCADACalcBase
         if (!HasPersistedValue(nameof(m_max)))
             return;
 
-        m_max = GetPersistedValue(nameof(m_max), -1.0E34);
+        m_max = GetPersistedValue(nameof(m_max), AnalogNullSentinel);
         // The flags are stored as uint and cast back, so after a restart the held maximum is
         // republished with the quality of the sample that set it.
         m_maxFlags = (MeasurementStateFlags)(uint)GetPersistedValue(nameof(m_maxFlags));

@@ -55,7 +55,7 @@ public class AnalogRunningMinimum : SCADACalcBase
         if (!HasPersistedValue(nameof(m_min)))
             return;
 
-        m_min = GetPersistedValue(nameof(m_min), -1.0E34);
+        m_min = GetPersistedValue(nameof(m_min), AnalogNullSentinel);
         // The flags are stored as uint and cast back, so after a restart the held minimum is
         // republished with the quality of the sample that set it.
         m_minFlags = (MeasurementStateFlags)(uint)GetPersistedValue(nameof(m_minFlags));

@@ -561,7 +561,7 @@ public class CustomDeadmanMonitor : SCADACalcBase
         // is never used here, because the presence check comes first.
         if (HasPersistedValue(nameof(m_previousDeadman)))
         {
-            m_previousDeadman = GetPersistedValue(nameof(m_previousDeadman), -1.0E+34D);
+            m_previousDeadman = GetPersistedValue(nameof(m_previousDeadman), SCADAHelpers.AnalogNullSentinel);
             m_noChangeCycles = GetPersistedValue(nameof(m_noChangeCycles), 0.0D);
             m_hasPreviousDeadman = true;
         }
@@ -673,7 +673,7 @@ public class CustomDemandScan : SCADACalcBase
 
         if (HasPersistedValue(nameof(m_previousValue)))
         {
-            m_previousValue = GetPersistedValue(nameof(m_previousValue), -1.0E+34D);
+            m_previousValue = GetPersistedValue(nameof(m_previousValue), SCADAHelpers.AnalogNullSentinel);
             m_hasPreviousValue = true;
         }
     }

@@ -118,7 +118,7 @@ namespace SeldeRex
 
             PublishResults([
                 (m_count, (MeasurementStateFlags?)null),
-                (m_sum,   m_sumFlags & ~(MeasurementStateFlags.OverRangeError | MeasurementStateFlags.MeasurementError)),
+                (m_sum,   m_sumFlags & ~SCADAHelpers.UnreasonableMask),
             ]);
         }
 

@@ -60,7 +60,7 @@ namespace SeldeRex
                     double mva = Math.Sqrt(mw * mw + mvar * mvar);
                     // Three-phase amps equal 1000·MVA/(√3·kV). Example: 50 MVA at 115 kV is about
                     // 251 A.
-                    amps = 1000.0D * mva / (1.7320508075688772D * kv);
+                    amps = 1000.0D * mva / (SCADAHelpers.SquareRootOf3 * kv);
                     outFlags = MeasurementStateFlags.Normal;
                 }
             }

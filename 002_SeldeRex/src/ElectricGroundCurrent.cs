@@ -41,9 +41,9 @@ namespace SeldeRex
             //   Active = A − ½·(B + C)
             //   Reactive = √3·½·(B − C)
             //   Total = √(Active² + Reactive²)
-            double active = a - (b + c) * 0.5D;
+            double active = a - (b + c) * SCADAHelpers.SineOf30;
             // The constant is √3/2, the sine of 120°.
-            double reactive = (b - c) * 0.8660254037844385865561326184903D;
+            double reactive = (b - c) * SCADAHelpers.CosineOf30;
             // Balanced phases cancel. Example: A=B=C=100 gives 0. A=100 with B=C=0 gives 100.
             double total = Math.Sqrt(active * active + reactive * reactive);
 

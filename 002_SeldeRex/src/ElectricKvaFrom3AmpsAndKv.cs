@@ -49,7 +49,7 @@ namespace SeldeRex
                 double kv = LatestMeasurements[kvKey];
                 // (A+B+C)·kV/√3 equals the per-phase kVA summed. Example: 100 A per phase at 13.8
                 // kV gives about 2390 kVA.
-                kva = ((a + b + c) * kv) / 1.7320508075688772D;
+                kva = ((a + b + c) * kv) / SCADAHelpers.SquareRootOf3;
             }
 
             PublishResult(kva, MeasurementStateFlags.Normal);

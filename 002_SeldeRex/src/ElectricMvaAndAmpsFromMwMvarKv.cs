@@ -61,7 +61,7 @@ namespace SeldeRex
                 else
                 {
                     // Example: 50 MVA at 115 kV gives about 251 A.
-                    amps = 1000.0D * mva / (1.7320508075688772D * kv);
+                    amps = 1000.0D * mva / (SCADAHelpers.SquareRootOf3 * kv);
                 }
             }
 

@@ -548,7 +548,7 @@ public abstract class SCADACalcBase : FacileActionAdapterBase, ISCADACalc
     /// <returns>
     /// The stored value, or <paramref name="defaultValue"/> when <paramref name="variableName"/> is not present.
     /// </returns>
-    protected double GetPersistedValue(string variableName, double defaultValue = -1.0E+34D) =>
+    protected double GetPersistedValue(string variableName, double defaultValue = AnalogNullSentinel) =>
         SCADAHelpers.GetPersistedValue(PersistedStorage, variableName, defaultValue);
 
     /// <summary>
@@ -745,7 +745,7 @@ public abstract class SCADACalcBase : FacileActionAdapterBase, ISCADACalc
         MeasurementStateFlags flags = GetStateFlags(key);
 
         // Either over-range or measurement error is enough to treat the value as unreasonable.
-        return (flags & (MeasurementStateFlags.OverRangeError | MeasurementStateFlags.MeasurementError)) != 0;
+        return (flags & UnreasonableMask) != 0;
     }
 
     /// <summary>Returns <c>true</c> when <see cref="MeasurementStateFlags.WarningHigh"/> or <see cref="MeasurementStateFlags.WarningLow"/> is set.</summary>
