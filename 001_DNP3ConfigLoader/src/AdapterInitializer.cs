@@ -18,8 +18,6 @@ public static class AdapterInitializer
             return;
         }
 
-        IEnumerable<string> processedAcronyms = processParams.ProcessedAcronyms;
-
         Console.WriteLine();
         Console.WriteLine("Initializing adapters...");
 
@@ -70,7 +68,7 @@ public static class AdapterInitializer
                 const int batchSize = 20;
                 int commandCount = 0;
 
-                foreach (string acronym in processedAcronyms)
+                foreach (string acronym in processParams.ProcessedAcronyms)
                 {
                     Console.WriteLine();
                     Console.WriteLine($"    Initializing adapter for device: {acronym}...");

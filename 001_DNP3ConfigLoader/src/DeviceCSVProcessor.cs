@@ -484,7 +484,6 @@ public static class DeviceCSVProcessor
             // Make sure digital labels are updated to "DIGITALXX" for digital types less than 16 if using IEEE C37.118 2005
             if (processParams.Settings.IEEEC37_118Version < 2011)
             {
-                string defaultLabel = DefaultDigitalLabel;
                 string newLabel = alternateTag.Length > 16
                     ? alternateTag[..16]
                     : alternateTag.PadRight(16);
@@ -492,7 +491,7 @@ public static class DeviceCSVProcessor
                 // The label is 256 characters: the tag fills the first 16-character slot and the
                 // default labels fill slots 01 to 15. Example: "BRKR1" becomes "BRKR1" plus 11
                 // spaces, followed by "DIGITAL01       ...".
-                alternateTag = newLabel + defaultLabel[16..];
+                alternateTag = newLabel + DefaultDigitalLabel[16..];
             }
         }
 

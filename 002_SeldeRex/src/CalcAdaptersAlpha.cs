@@ -584,7 +584,6 @@ public class CustomDeadmanMonitor : SCADACalcBase
         bool stuck = IsTelemetryFailed(deadManKey) || IsOld(deadManKey) || !m_hasPreviousDeadman
             || Math.Abs(current - m_previousDeadman) < required;
 
-        double noChangeCycles;
         bool statusOk;
         MeasurementStateFlags outputFlags = MeasurementStateFlags.Normal;
 
@@ -609,8 +608,6 @@ public class CustomDeadmanMonitor : SCADACalcBase
             statusOk = true;
         }
 
-        noChangeCycles = m_noChangeCycles;
-
         // The current reading is stored even when stuck, so every comparison measures change since
         // the last scheduled pass, not since the last good movement.
         m_previousDeadman = current;
@@ -624,7 +621,7 @@ public class CustomDeadmanMonitor : SCADACalcBase
         // alarm passes the operative value through, marked BadValue.
         PublishResults(
             (current, null),
-            (noChangeCycles, null),
+            (m_noChangeCycles, null),
             (SCADAHelpers.BuildStatus(statusOk), null),
             (operative, outputFlags));
     }

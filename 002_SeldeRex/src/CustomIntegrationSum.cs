@@ -46,7 +46,7 @@ namespace SeldeRex
                 m_count = GetPersistedValue("m_count", default(double));
                 // Flags are stored as a double holding the uint bit pattern and cast back through
                 // uint, so no bits are lost across restarts.
-                m_sumFlags = unchecked((MeasurementStateFlags)(uint)GetPersistedValue("m_sumFlags", default(double)));
+                m_sumFlags = (MeasurementStateFlags)(uint)GetPersistedValue("m_sumFlags", default(double));
             }
         }
 
@@ -117,7 +117,7 @@ namespace SeldeRex
             PersistState();
 
             PublishResults([
-                (m_count, (MeasurementStateFlags?)null),
+                (m_count, null),
                 (m_sum,   m_sumFlags & ~SCADAHelpers.UnreasonableMask),
             ]);
         }
@@ -126,7 +126,7 @@ namespace SeldeRex
         {
             SetPersistedValue("m_sum",      m_sum);
             SetPersistedValue("m_count",    m_count);
-            SetPersistedValue("m_sumFlags", unchecked((uint)m_sumFlags));
+            SetPersistedValue("m_sumFlags", (uint)m_sumFlags);
         }
     }
 }

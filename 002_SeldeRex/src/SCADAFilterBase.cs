@@ -154,7 +154,7 @@ public abstract class SCADAFilterBase : FilterAdapterBase, ISCADACalc
     /// Gets configured input measurements, ignored when parsing connection string since this is a required parameter.
     /// </summary>
     [ConnectionStringParameter(IgnoreWhenParsing = true)]
-    [DefaultValue((string?)null)]
+    [DefaultValue(null)]
     [Description("Defines primary keys of input measurements the action adapter expects; can be one of a filter expression, measurement key, point tag or Guid.")]
     public override MeasurementKey[] InputMeasurementKeys
     {

@@ -15,8 +15,8 @@ internal static class SCADAHelpers
     /// This mirrors the filter's default so helper code can use it without referring to the adapter
     /// type.
     /// </summary>
-    public const double DefaultValidTimeTolerance = SeldeRex.SCADAFilterBase.DefaultValidTimeTolerance;
-    internal const bool DefaultTrackLatestMeasurements = SeldeRex.SCADAFilterBase.DefaultTrackLatestMeasurements;
+    public const double DefaultValidTimeTolerance = SCADAFilterBase.DefaultValidTimeTolerance;
+    internal const bool DefaultTrackLatestMeasurements = SCADAFilterBase.DefaultTrackLatestMeasurements;
 
     public const double AnalogNullSentinel = -1E34;
     public const double AnalogNullEpsilon = 1E30;
@@ -444,7 +444,7 @@ internal static class SCADAHelpers
         if (!HasLatestMeasurement(adapter, key))
             return false;
 
-        Gemstone.Timeseries.TemporalMeasurement? measurement = adapter.LatestMeasurements.Measurement(key);
+        TemporalMeasurement? measurement = adapter.LatestMeasurements.Measurement(key);
 
         if (measurement is null)
             return false;
@@ -462,7 +462,7 @@ internal static class SCADAHelpers
         if (!HasLatestMeasurement(adapter, key))
             return true;
 
-        Gemstone.Timeseries.TemporalMeasurement? measurement = adapter.LatestMeasurements.Measurement(key);
+        TemporalMeasurement? measurement = adapter.LatestMeasurements.Measurement(key);
 
         if (measurement is null)
             return true;
@@ -478,7 +478,7 @@ internal static class SCADAHelpers
         if (!HasLatestMeasurement(adapter, key))
             return false;
 
-        Gemstone.Timeseries.TemporalMeasurement? measurement = adapter.LatestMeasurements.Measurement(key);
+        TemporalMeasurement? measurement = adapter.LatestMeasurements.Measurement(key);
 
         if (measurement is null)
             return false;
