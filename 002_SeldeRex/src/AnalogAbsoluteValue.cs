@@ -27,8 +27,8 @@ public class AnalogAbsoluteValue : SCADACalcBase
     public override IReadOnlyList<ArgumentSlot> GetArgumentLayout(int populatedSlotCount) =>
         Validate(populatedSlotCount,
         [
-            new ArgumentSlot(1, SlotDirection.Input, SignalType.ANLG, SlotArityRole.Fixed, "input", "IN"),
-            new ArgumentSlot(2, SlotDirection.Output, SignalType.ANLG, SlotArityRole.Fixed, "result", "OUT"),
+            new ArgumentSlot(1, SlotDirection.Input, SignalType.ALOG, SlotArityRole.Fixed, "input", "IN"),
+            new ArgumentSlot(2, SlotDirection.Output, SignalType.ALOG, SlotArityRole.Fixed, "result", "OUT"),
         ]);
 
     /// <inheritdoc />

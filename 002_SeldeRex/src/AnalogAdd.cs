@@ -30,10 +30,10 @@ public class AnalogAdd : SCADACalcBase
         // populated slots give 1 fixed addend, 3 repeatable addends and the sum.
         int repeatable = populatedSlotCount - 2;
         var slots = new ArgumentSlot[populatedSlotCount];
-        slots[0] = new ArgumentSlot(1, SlotDirection.Input, SignalType.ANLG, SlotArityRole.Fixed, "addend", "ADD");
+        slots[0] = new ArgumentSlot(1, SlotDirection.Input, SignalType.ALOG, SlotArityRole.Fixed, "addend", "ADD");
         for (int i = 0; i < repeatable; i++)
-            slots[1 + i] = new ArgumentSlot(2, SlotDirection.Input, SignalType.ANLG, SlotArityRole.Repeatable, "addend", "ADD");
-        slots[populatedSlotCount - 1] = new ArgumentSlot(3, SlotDirection.Output, SignalType.ANLG, SlotArityRole.Fixed, "sum", "SUM");
+            slots[1 + i] = new ArgumentSlot(2, SlotDirection.Input, SignalType.ALOG, SlotArityRole.Repeatable, "addend", "ADD");
+        slots[populatedSlotCount - 1] = new ArgumentSlot(3, SlotDirection.Output, SignalType.ALOG, SlotArityRole.Fixed, "sum", "SUM");
         return slots;
     }
 

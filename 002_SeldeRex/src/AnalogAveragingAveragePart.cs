@@ -24,9 +24,9 @@ public class AnalogAveragingAveragePart : SCADACalcBase
     public override IReadOnlyList<ArgumentSlot> GetArgumentLayout(int populatedSlotCount) =>
         Validate(populatedSlotCount,
         [
-            new ArgumentSlot(1, SlotDirection.Input, SignalType.ANLG, SlotArityRole.Fixed, "sum", "SUM"),
-            new ArgumentSlot(2, SlotDirection.Input, SignalType.ANLG, SlotArityRole.Fixed, "count", "CNT"),
-            new ArgumentSlot(3, SlotDirection.Output, SignalType.ANLG, SlotArityRole.Fixed, "average", "AVG"),
+            new ArgumentSlot(1, SlotDirection.Input, SignalType.ALOG, SlotArityRole.Fixed, "sum", "SUM"),
+            new ArgumentSlot(2, SlotDirection.Input, SignalType.ALOG, SlotArityRole.Fixed, "count", "CNT"),
+            new ArgumentSlot(3, SlotDirection.Output, SignalType.ALOG, SlotArityRole.Fixed, "average", "AVG"),
         ]);
 
     /// <inheritdoc />

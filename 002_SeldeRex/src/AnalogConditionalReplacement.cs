@@ -25,10 +25,10 @@ public class AnalogConditionalReplacement : SCADACalcBase
     public override IReadOnlyList<ArgumentSlot> GetArgumentLayout(int populatedSlotCount) =>
         Validate(populatedSlotCount,
         [
-            new ArgumentSlot(1, SlotDirection.Input, SignalType.ANLG, SlotArityRole.Fixed, "analog1", "A1"),
-            new ArgumentSlot(2, SlotDirection.Input, SignalType.ANLG, SlotArityRole.Fixed, "analog2", "A2"),
+            new ArgumentSlot(1, SlotDirection.Input, SignalType.ALOG, SlotArityRole.Fixed, "analog1", "A1"),
+            new ArgumentSlot(2, SlotDirection.Input, SignalType.ALOG, SlotArityRole.Fixed, "analog2", "A2"),
             new ArgumentSlot(3, SlotDirection.Input, SignalType.DIGI, SlotArityRole.Fixed, "switch", "SW"),
-            new ArgumentSlot(4, SlotDirection.Output, SignalType.ANLG, SlotArityRole.Fixed, "result", "OUT"),
+            new ArgumentSlot(4, SlotDirection.Output, SignalType.ALOG, SlotArityRole.Fixed, "result", "OUT"),
         ]);
 
     // Persistence

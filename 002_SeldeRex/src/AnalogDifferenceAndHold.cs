@@ -22,9 +22,9 @@ public class AnalogDifferenceAndHold : SCADACalcBase
     public override IReadOnlyList<ArgumentSlot> GetArgumentLayout(int populatedSlotCount) =>
         Validate(populatedSlotCount,
         [
-            new ArgumentSlot(1, SlotDirection.Input, SignalType.ANLG, SlotArityRole.Fixed, "sample", "SMP"),
-            new ArgumentSlot(2, SlotDirection.Input, SignalType.ANLG, SlotArityRole.Fixed, "previous", "PRV"),
-            new ArgumentSlot(3, SlotDirection.Output, SignalType.ANLG, SlotArityRole.Fixed, "difference", "DIF"),
+            new ArgumentSlot(1, SlotDirection.Input, SignalType.ALOG, SlotArityRole.Fixed, "sample", "SMP"),
+            new ArgumentSlot(2, SlotDirection.Input, SignalType.ALOG, SlotArityRole.Fixed, "previous", "PRV"),
+            new ArgumentSlot(3, SlotDirection.Output, SignalType.ALOG, SlotArityRole.Fixed, "difference", "DIF"),
         ]);
 
     // Persistence

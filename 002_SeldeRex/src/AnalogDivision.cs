@@ -26,9 +26,9 @@ public class AnalogDivision : SCADACalcBase
     public override IReadOnlyList<ArgumentSlot> GetArgumentLayout(int populatedSlotCount) =>
         Validate(populatedSlotCount,
         [
-            new ArgumentSlot(1, SlotDirection.Input, SignalType.ANLG, SlotArityRole.Distinguished, "dividend", "DVD"),
-            new ArgumentSlot(2, SlotDirection.Input, SignalType.ANLG, SlotArityRole.Fixed, "divisor", "DVS"),
-            new ArgumentSlot(3, SlotDirection.Output, SignalType.ANLG, SlotArityRole.Fixed, "quotient", "QOT"),
+            new ArgumentSlot(1, SlotDirection.Input, SignalType.ALOG, SlotArityRole.Distinguished, "dividend", "DVD"),
+            new ArgumentSlot(2, SlotDirection.Input, SignalType.ALOG, SlotArityRole.Fixed, "divisor", "DVS"),
+            new ArgumentSlot(3, SlotDirection.Output, SignalType.ALOG, SlotArityRole.Fixed, "quotient", "QOT"),
         ]);
 
     // Input: [31] ARG3 = ARG1 / ARG2

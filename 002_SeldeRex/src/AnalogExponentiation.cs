@@ -27,9 +27,9 @@ public class AnalogExponentiation : SCADACalcBase
     public override IReadOnlyList<ArgumentSlot> GetArgumentLayout(int populatedSlotCount) =>
         Validate(populatedSlotCount,
         [
-            new ArgumentSlot(1, SlotDirection.Input, SignalType.ANLG, SlotArityRole.Distinguished, "base", "BAS"),
-            new ArgumentSlot(2, SlotDirection.Input, SignalType.ANLG, SlotArityRole.Fixed, "exponent", "EXP"),
-            new ArgumentSlot(3, SlotDirection.Output, SignalType.ANLG, SlotArityRole.Fixed, "result", "OUT"),
+            new ArgumentSlot(1, SlotDirection.Input, SignalType.ALOG, SlotArityRole.Distinguished, "base", "BAS"),
+            new ArgumentSlot(2, SlotDirection.Input, SignalType.ALOG, SlotArityRole.Fixed, "exponent", "EXP"),
+            new ArgumentSlot(3, SlotDirection.Output, SignalType.ALOG, SlotArityRole.Fixed, "result", "OUT"),
         ]);
 
     /// <inheritdoc />

@@ -27,7 +27,7 @@ public class AnalogLimitViolation : SCADACalcBase
         // other blocks' layout.
         for (int i = 2; i <= populatedSlotCount; i++)
         {
-            slots[i - 1] = new ArgumentSlot(i, SlotDirection.Input, SignalType.ANLG, SlotArityRole.Repeatable, "input", "IN");
+            slots[i - 1] = new ArgumentSlot(i, SlotDirection.Input, SignalType.ALOG, SlotArityRole.Repeatable, "input", "IN");
         }
         return slots;
     }

@@ -25,10 +25,10 @@ public class AnalogMaximumAcrossPhases : SCADACalcBase
     public override IReadOnlyList<ArgumentSlot> GetArgumentLayout(int populatedSlotCount) =>
         Validate(populatedSlotCount,
         [
-            new ArgumentSlot(1, SlotDirection.Input, SignalType.ANLG, SlotArityRole.Fixed, "phaseA", "PHA"),
-            new ArgumentSlot(2, SlotDirection.Input, SignalType.ANLG, SlotArityRole.Fixed, "phaseB", "PHB"),
-            new ArgumentSlot(3, SlotDirection.Input, SignalType.ANLG, SlotArityRole.Fixed, "phaseC", "PHC"),
-            new ArgumentSlot(4, SlotDirection.Output, SignalType.ANLG, SlotArityRole.Fixed, "max", "MAX"),
+            new ArgumentSlot(1, SlotDirection.Input, SignalType.ALOG, SlotArityRole.Fixed, "phaseA", "PHA"),
+            new ArgumentSlot(2, SlotDirection.Input, SignalType.ALOG, SlotArityRole.Fixed, "phaseB", "PHB"),
+            new ArgumentSlot(3, SlotDirection.Input, SignalType.ALOG, SlotArityRole.Fixed, "phaseC", "PHC"),
+            new ArgumentSlot(4, SlotDirection.Output, SignalType.ALOG, SlotArityRole.Fixed, "max", "MAX"),
         ]);
 
     /// <inheritdoc />

@@ -13,7 +13,7 @@ public class AnalogAbsoluteValueTests
     [Fact]
     public void PublishesAbsoluteValueOfInput()
     {
-        using AdapterHarness<AnalogAbsoluteValue> host = new("InputMeasurementKeys=IN; OutputMeasurements=OUT", ["IN ANLG", "OUT ANLG"]);
+        using AdapterHarness<AnalogAbsoluteValue> host = new("InputMeasurementKeys=IN; OutputMeasurements=OUT", ["IN ALOG", "OUT ALOG"]);
 
         host.Feed(("IN", -2.5));
         host.Feed(("IN", 4.0));

@@ -8,8 +8,7 @@ namespace SeldeRex.Tests;
 public class AnalogAddTests
 {
     /// <summary>
-    /// The sum of the inputs is published; a null input (-1e34) is left out. The metadata says
-    /// ALOG where the layout says ANLG.
+    /// The sum of the inputs is published; a null input (-1e34) is left out.
     /// </summary>
     [Fact]
     public void PublishesSumSkippingNullInputs()

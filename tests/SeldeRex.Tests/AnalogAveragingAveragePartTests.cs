@@ -14,7 +14,7 @@ public class AnalogAveragingAveragePartTests
     [Fact]
     public void PublishesSumOverCountAndResetTriggerOnSchedule()
     {
-        using AdapterHarness<AnalogAveragingAveragePart> host = new("InputMeasurementKeys={SUM; CNT}; OutputMeasurements={AVG; RST}; reset_trigger=RST", ["SUM ANLG", "CNT ANLG", "AVG ANLG", "RST DIGI"]);
+        using AdapterHarness<AnalogAveragingAveragePart> host = new("InputMeasurementKeys={SUM; CNT}; OutputMeasurements={AVG; RST}; reset_trigger=RST", ["SUM ALOG", "CNT ALOG", "AVG ALOG", "RST DIGI"]);
 
         host.Feed(("SUM", 10.0), ("CNT", 4.0));
         host.RunScheduled();

@@ -15,7 +15,7 @@ public class AnalogConditional2ndOrderEquTests
     [Fact]
     public void PublishesValueTimesCoefficientSquaredWhileSwitchRuns()
     {
-        using AdapterHarness<AnalogConditional2ndOrderEqu> host = new("InputMeasurementKeys={A1; A2; SW}; OutputMeasurements=OUT", ["A1 ANLG", "A2 ANLG", "SW DIGI", "OUT ANLG"]);
+        using AdapterHarness<AnalogConditional2ndOrderEqu> host = new("InputMeasurementKeys={A1; A2; SW}; OutputMeasurements=OUT", ["A1 ALOG", "A2 ALOG", "SW DIGI", "OUT ALOG"]);
 
         host.Feed(("A1", -3.0), ("A2", 2.0), ("SW", 1.0));
         host.Feed(("SW", 1.0, MeasurementStateFlags.BadData));

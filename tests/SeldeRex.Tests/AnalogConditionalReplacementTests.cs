@@ -15,7 +15,7 @@ public class AnalogConditionalReplacementTests
     [Fact]
     public void PublishesAnalogSelectedBySwitch()
     {
-        using AdapterHarness<AnalogConditionalReplacement> host = new("InputMeasurementKeys={A1; A2; SW}; OutputMeasurements=OUT", ["A1 ANLG", "A2 ANLG", "SW DIGI", "OUT ANLG"]);
+        using AdapterHarness<AnalogConditionalReplacement> host = new("InputMeasurementKeys={A1; A2; SW}; OutputMeasurements=OUT", ["A1 ALOG", "A2 ALOG", "SW DIGI", "OUT ALOG"]);
 
         host.Feed(("A1", 5.0), ("A2", 7.0), ("SW", 1.0));
         host.Feed(("SW", 0.0));

@@ -14,7 +14,7 @@ public class AnalogDifferenceAndHoldTests
     [Fact]
     public void PublishesDifferenceFromPreviousSample()
     {
-        using AdapterHarness<AnalogDifferenceAndHold> host = new("InputMeasurementKeys={SMP; PRV}; OutputMeasurements=DIF", ["SMP ANLG", "PRV ANLG", "DIF ANLG"]);
+        using AdapterHarness<AnalogDifferenceAndHold> host = new("InputMeasurementKeys={SMP; PRV}; OutputMeasurements=DIF", ["SMP ALOG", "PRV ALOG", "DIF ALOG"]);
 
         host.Feed(("SMP", 50.0), ("PRV", 45.0));
         host.Feed(("SMP", 53.0));

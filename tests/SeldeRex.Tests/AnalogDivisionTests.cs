@@ -14,7 +14,7 @@ public class AnalogDivisionTests
     [Fact]
     public void PublishesQuotientOrZeroForZeroDivisor()
     {
-        using AdapterHarness<AnalogDivision> host = new("InputMeasurementKeys={DVD; DVS}; OutputMeasurements=QOT", ["DVD ANLG", "DVS ANLG", "QOT ANLG"]);
+        using AdapterHarness<AnalogDivision> host = new("InputMeasurementKeys={DVD; DVS}; OutputMeasurements=QOT", ["DVD ALOG", "DVS ALOG", "QOT ALOG"]);
 
         host.Feed(("DVD", 10.0), ("DVS", 4.0));
         host.Feed(("DVS", 0.0));

@@ -13,7 +13,7 @@ public class AnalogExponentiationTests
     [Fact]
     public void PublishesBaseToThePowerOfExponent()
     {
-        using AdapterHarness<AnalogExponentiation> host = new("InputMeasurementKeys={BAS; EXP}; OutputMeasurements=OUT", ["BAS ANLG", "EXP ANLG", "OUT ANLG"]);
+        using AdapterHarness<AnalogExponentiation> host = new("InputMeasurementKeys={BAS; EXP}; OutputMeasurements=OUT", ["BAS ALOG", "EXP ALOG", "OUT ALOG"]);
 
         host.Feed(("BAS", 2.0), ("EXP", 10.0));
         host.Feed(("EXP", -1.0));

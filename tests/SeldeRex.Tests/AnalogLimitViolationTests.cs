@@ -14,7 +14,7 @@ public class AnalogLimitViolationTests
     [Fact]
     public void PublishesViolationWhileAnyInputIsMissingOrInError()
     {
-        using AdapterHarness<AnalogLimitViolation> host = new("OutputMeasurements=VIO; InputMeasurementKeys={A; B}", ["VIO DIGI", "A ANLG", "B ANLG"]);
+        using AdapterHarness<AnalogLimitViolation> host = new("OutputMeasurements=VIO; InputMeasurementKeys={A; B}", ["VIO DIGI", "A ALOG", "B ALOG"]);
 
         host.Feed(("A", 1.0));
         host.Feed(("B", 2.0));

@@ -14,7 +14,7 @@ public class AnalogMaximumAcrossPhasesTests
     [Fact]
     public void PublishesMaximumOfPhasesHoldingOnBadPhase()
     {
-        using AdapterHarness<AnalogMaximumAcrossPhases> host = new("InputMeasurementKeys={PHA; PHB; PHC}; OutputMeasurements=MAX", ["PHA ANLG", "PHB ANLG", "PHC ANLG", "MAX ANLG"]);
+        using AdapterHarness<AnalogMaximumAcrossPhases> host = new("InputMeasurementKeys={PHA; PHB; PHC}; OutputMeasurements=MAX", ["PHA ALOG", "PHB ALOG", "PHC ALOG", "MAX ALOG"]);
 
         host.Feed(("PHA", 10.0), ("PHB", 12.0), ("PHC", 8.0));
         host.Feed(("PHC", 15.0, MeasurementStateFlags.BadData));

@@ -18,12 +18,6 @@ public enum SignalType
     ALOG,
 
     /// <summary>
-    /// Analog value; another name for <see cref="ALOG"/>, so either name in a layout accepts
-    /// either name in the metadata.
-    /// </summary>
-    ANLG = ALOG,
-
-    /// <summary>
     /// Digital value (a status word).
     /// </summary>
     DIGI,
