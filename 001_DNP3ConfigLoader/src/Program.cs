@@ -341,7 +341,7 @@ internal class Program
     {
         // Every statement below uses SQL Server catalog views and T-SQL, so other database types
         // get no indexes.
-        if (connection.DatabaseType != DatabaseType.SQLServer)
+        if (connection.DatabaseType != DatabaseType.SqlServer)
             return;
 
         // Create index on PointTag if it doesn't exist

@@ -12,11 +12,6 @@ public enum DatabaseType
     SqlServer,
 
     /// <summary>
-    /// The same value as <see cref="SqlServer"/>; callers spell it both ways.
-    /// </summary>
-    SQLServer = SqlServer,
-
-    /// <summary>
     /// SQLite.
     /// </summary>
     SQLite,
